@@ -6,8 +6,6 @@ using Share.Package;
 using Share.Crc;
 using ASP.Package.Model;
 using Share.Net.UDP;
-using Share.Net.Tcp;
-using U = Share.Net.Protocols.UploadProtocol;
 
 namespace ASP
 {
@@ -38,6 +36,7 @@ namespace ASP
 
         public override void StopUpgrade()
         {
+            abortUpgrade = false;
             isUpgrading = false;
         }
 

@@ -4,8 +4,6 @@ using System.Net;
 using System.Threading.Tasks;
 using Share.Crc;
 using Share.Net.UDP;
-using Share.Net.Tcp;
-using U = Share.Net.Protocols.UploadProtocol;
 
 using Share.Package;
 using ASP.Package.Model;
