@@ -49,6 +49,8 @@ namespace ASP
             };
             pauseButton.Click += (s, e) =>
             {
+                if (upgrade == null)
+                    return;
                 bool pause = pauseButton.Text == "Pause";
                 upgrade.AbortUpgrade = pause;
                 pauseButton.Text = pause ? "Continue" : "Pause";
@@ -56,7 +58,7 @@ namespace ASP
             var stopButton = new Button { Text = "Stop" };
             stopButton.Click += (s, e) =>
             {
-                upgrade.StopUpgrade();
+                upgrade?.StopUpgrade();
                 pauseButton.Text = "Pause";
             };
 

@@ -21,6 +21,7 @@ namespace ASP
         static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
         {
             Exception ex = e.Exception;
+            MessageBox.Show(ex.Message);
         }
 
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
