@@ -52,7 +52,7 @@ namespace ASP
                 if (upgrade == null)
                     return;
                 bool pause = pauseButton.Text == "Pause";
-                upgrade.AbortUpgrade = pause;
+                upgrade.PauseUpgrade = pause;
                 pauseButton.Text = pause ? "Continue" : "Pause";
             };
             var stopButton = new Button { Text = "Stop" };

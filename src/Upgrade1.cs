@@ -23,8 +23,8 @@ namespace ASP
             }
         }
 
-        bool abortUpgrade;
-        public override bool AbortUpgrade { set => abortUpgrade = value; }
+        bool pauseUpgrade;
+        public override bool PauseUpgrade { set => pauseUpgrade = value; }
 
         bool isUpgraded = true;
 
@@ -36,7 +36,7 @@ namespace ASP
 
         public override void StopUpgrade()
         {
-            abortUpgrade = false;
+            pauseUpgrade = false;
             isUpgrading = false;
         }
 
@@ -73,7 +73,7 @@ namespace ASP
                 if (!isUpgrading)
                     return false;
 
-                while (abortUpgrade)
+                while (pauseUpgrade)
                 {
                     await Task.Delay(1);
                 }
@@ -96,7 +96,7 @@ namespace ASP
             }
 
 
-            abortUpgrade = false;
+            pauseUpgrade = false;
             isUpgrading = true;
             if (await Upgrading(fileAllBytes, devSel.DeviceID_s, dstIPEndPoint))
             {

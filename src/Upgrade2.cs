@@ -23,8 +23,8 @@ namespace ASP
             }
         }
 
-        bool abortUpgrade;
-        public override bool AbortUpgrade { set => abortUpgrade = value; }
+        bool pauseUpgrade;
+        public override bool PauseUpgrade { set => pauseUpgrade = value; }
 
         public Upgrade2(UDPHelper udpComm, PackageSender udpSender)
         {
@@ -75,7 +75,7 @@ namespace ASP
                 if (!isUpgrading)
                     return false;
 
-                while (abortUpgrade)
+                while (pauseUpgrade)
                 {
                     await Task.Delay(1);
                 }
@@ -91,7 +91,7 @@ namespace ASP
 
         public override void StopUpgrade()
         {
-            abortUpgrade = false;
+            pauseUpgrade = false;
             isUpgrading = false;
         }
 
@@ -113,7 +113,7 @@ namespace ASP
 
             byte[] binFlag = fileAllBytes.Length < 4096 ? new byte[4] : fileAllBytes.Skip(4092).Take(4).ToArray();
 
-            abortUpgrade = false;
+            pauseUpgrade = false;
             isUpgrading = true;
             if (await Upgrading(fileAllBytes, devSel.DeviceID_s, binFlag, dstIPEndPoint))
             {

@@ -15,7 +15,7 @@ namespace ASP
     {
 
         public abstract bool IsUpgrading { get; }
-        public abstract bool AbortUpgrade { set; }
+        public abstract bool PauseUpgrade { set; }
 
         public Action<int> ProgressChanged;
         public Action UpgradeSuccessed;

@@ -46,7 +46,7 @@ namespace ASP.Tests
             upgrade.ProgressChanged = value =>
             {
                 events.Add(value.ToString());
-                upgrade.AbortUpgrade = stop && events.Count == 1;
+                upgrade.PauseUpgrade = stop && events.Count == 1;
                 if (value == 0)
                 {
                     done.TrySetResult(true);
